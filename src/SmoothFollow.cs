@@ -1,0 +1,26 @@
+using UnityEngine;
+
+public class SmoothFollow : MonoBehaviour
+{
+    [SerializeField] Transform follow;
+    Vector3 followOffset;
+    Vector3 velocity;
+
+    void Start()
+    {
+        followOffset = transform.localPosition;
+    }
+
+    void Update()
+    {
+        if (!follow)
+        {
+            Destroy(gameObject);
+            return;
+        }
+
+        Vector3 target = Vector3.SmoothDamp(transform.position, follow.position + followOffset, ref velocity, Time.fixedDeltaTime);
+        transform.position = target;
+        transform.eulerAngles = new Vector3(transform.eulerAngles.x, follow.eulerAngles.y, transform.eulerAngles.z);
+    }
+}
