@@ -45,7 +45,7 @@ public class Character : NetworkBehaviour
 
             if (NetworkManager.ConnectedClients[serverRpcParams.Receive.SenderClientId].PlayerObject.TryGetComponent(out Player senderPlayer)) senderPlayer.eliminations.Value++;
 
-            if (NetworkManager.ConnectedClients[OwnerClientId].PlayerObject.TryGetComponent(out Player player)) StartCoroutine(player.SpawnPlayer());
+            if (NetworkManager.ConnectedClients[OwnerClientId].PlayerObject.TryGetComponent(out Player player)) player.StartCoroutine(player.SpawnPlayer());
 
             gameObject.GetComponent<NetworkObject>().Despawn();
         }

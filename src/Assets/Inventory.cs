@@ -146,4 +146,14 @@ public partial class Inventory : NetworkBehaviour
             }
         }
     }
+
+    [ServerRpc]
+    private void DropItemServerRpc(NetworkInventoryItem networkInventoryItem)
+    {
+        Transform cameraTransform = character.characterView.cameraTransform;
+
+        GameObject itemPickup = Instantiate(itemPickupPrefab, cameraTransform.position + cameraTransform.forward * (itemPickupRange / 2), Quaternion.identity, null);
+        itemPickup.GetComponent<ItemPickup>().networkInventoryItem.Value = networkInventoryItem;
+        itemPickup.GetComponent<NetworkObject>().Spawn();
+    }
 }

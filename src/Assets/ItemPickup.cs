@@ -34,4 +34,10 @@ public partial class ItemPickup : NetworkBehaviour
     {
         gameObject.GetComponent<NetworkObject>().Despawn();
     }
+
+    [ServerRpc(RequireOwnership = false)]
+    private void ChangeItemServerRpc(NetworkInventoryItem _networkInventoryItem)
+    {
+        networkInventoryItem.Value = _networkInventoryItem;
+    }
 }
