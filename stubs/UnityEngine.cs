@@ -114,8 +114,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
-
-        public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
     }
 
     public class Component : Object
@@ -125,7 +123,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
 
-        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
+        public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
     }
 
     public class MonoBehaviour : Component
@@ -207,14 +205,20 @@ namespace UnityEngine
         }
     }
 
-    public record struct Vector2(float x, float y)
+    public struct Vector2
     {
+        public float x, y;
+
+        public Vector2(float x, float y)
+        {
+            this.x = x;
+            this.y = y;
+        }
+
         public static Vector2 zero => default;
         public static Vector2 down => new Vector2(0, -1);
         public float magnitude => MathF.Sqrt(Dot(this, this));
         public Vector2 normalized => magnitude == 0 ? zero : this * (1 / magnitude);
-
-        public override string ToString() => FormattableString.Invariant($"({x:0.##}, {y:0.##})");
 
         public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
