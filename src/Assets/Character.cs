@@ -6,9 +6,9 @@ public class Character : NetworkBehaviour
 {
     [SerializeField] internal CharacterView characterView;
 
-    [SerializeField] private const float maxHealth = 100;
+    private const float maxHealth = 100;
 
-    private NetworkVariable<float> health = new NetworkVariable<float>(100);
+    private NetworkVariable<float> health = new NetworkVariable<float>(maxHealth);
 
     private TMP_Text healthDisplay;
 
