@@ -49,7 +49,7 @@ public partial class Inventory : NetworkBehaviour
 
     private void SelectItem()
     {
-        int selectKey = 49; //Number 1 Key
+        int selectKey = (int)KeyCode.Alpha1;
 
         for (int i = 0; i < inventory.Length; i++)
         {
