@@ -1,7 +1,7 @@
 using UnityEngine;
 using Unity.Netcode;
 
-public partial class Inventory : NetworkBehaviour
+public class Inventory : NetworkBehaviour
 {
     [SerializeField] private Character character;
     [SerializeField] private GameObject itemPickupPrefab;

@@ -9,7 +9,7 @@ using Unity.Netcode;
 //The owner of this object is the player that spawns it.
 //If an object is spawned with no owner, the server owns the object.
 
-public partial class ItemPickup : NetworkBehaviour
+public class ItemPickup : NetworkBehaviour
 {
     internal NetworkVariable<NetworkInventoryItem> networkInventoryItem = new NetworkVariable<NetworkInventoryItem>();
 
