@@ -19,8 +19,7 @@ public class SmoothFollow : MonoBehaviour
             return;
         }
 
-        Vector3 target = Vector3.SmoothDamp(transform.position, follow.position + followOffset, ref velocity, Time.fixedDeltaTime);
-        transform.position = target;
+        transform.position = Vector3.SmoothDamp(transform.position, follow.position + followOffset, ref velocity, Time.fixedDeltaTime);
         transform.eulerAngles = new Vector3(transform.eulerAngles.x, follow.eulerAngles.y, transform.eulerAngles.z);
     }
 }
