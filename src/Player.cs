@@ -13,11 +13,11 @@ public class Player : NetworkBehaviour
 
     void Start()
     {
-        foreach (TMP_Text s in FindObjectsByType<TMP_Text>(FindObjectsSortMode.None))
+        foreach (TMP_Text text in FindObjectsByType<TMP_Text>(FindObjectsSortMode.None))
         {
-            if (s.name == "Eliminations")
+            if (text.name == "Eliminations")
             {
-                eliminationsDisplay = s;
+                eliminationsDisplay = text;
                 eliminationsDisplay.text = "0";
                 return;
             }
