@@ -9,7 +9,7 @@ public class CharacterAnimation : MonoBehaviour
 
     private const string idleState = "Idle";
     private const string runState = "Run";
-    private string leftState = "Left";
+    private const string leftState = "Left";
     private const string rightState = "Right";
     private const string floatingState = "Floating";
     private const string backState = "Back";
