@@ -23,8 +23,8 @@ public class ConnectionManager : MonoBehaviour
 
         StartCoroutine(Cooldown());
 
-        Unity.Netcode.NetworkManager.Singleton.GetComponent<UnityTransport>().SetConnectionData(codeText.text[..^1], ushort.Parse(portText.text[..^1]));
-        Unity.Netcode.NetworkManager.Singleton.StartClient();
+        NetworkManager.Singleton.GetComponent<UnityTransport>().SetConnectionData(codeText.text[..^1], ushort.Parse(portText.text[..^1]));
+        NetworkManager.Singleton.StartClient();
 
         connectionCanvas.SetActive(false);
 
@@ -38,8 +38,8 @@ public class ConnectionManager : MonoBehaviour
 
         StartCoroutine(Cooldown());
 
-        Unity.Netcode.NetworkManager.Singleton.GetComponent<UnityTransport>().SetConnectionData(codeText.text[..^1], ushort.Parse(portText.text[..^1]));
-        Unity.Netcode.NetworkManager.Singleton.StartHost();
+        NetworkManager.Singleton.GetComponent<UnityTransport>().SetConnectionData(codeText.text[..^1], ushort.Parse(portText.text[..^1]));
+        NetworkManager.Singleton.StartHost();
 
         connectionCanvas.SetActive(false);
 
